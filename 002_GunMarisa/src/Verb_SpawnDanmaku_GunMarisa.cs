@@ -1,0 +1,259 @@
+/*
+ * Fires according to the mode stored on the equipment's CompEquippableAbilityWithDifferentMode.
+ * Mode 1 spawns one TH_Meteor thing and mode 2 spawns six TH_Comet things at the caster, each
+ * carrying launch data in its CompDanmakuSource. Mode 3 launches the spawned projectile using the
+ * standard forced-miss, wild-miss, cover and hit rules. Before branching, TryCastShot checks the
+ * target's map, the projectile def and the line of sight, notifies the equipment's comps, records
+ * the shot tick, and spawns the projectile with weapon trait damage applied. The mode is read on
+ * every shot, so a switch takes effect on the next cast.
+ */
+using System.Collections.Generic;
+using RimWorld;
+using Verse;
+using UnityEngine;//导入实现美观的颜色库和矢量库
+using Verse.AI;
+using static RimWorld.ColonistBar;
+using static System.Collections.Specialized.BitVector32;
+
+using Verse.Sound;
+using RimWorld.Planet;
+using GunMarisa;
+
+namespace GunMarisa;
+
+public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
+{
+    public int danmakuNumber = 1;
+
+    /// <summary>
+    /// Fire mode, read from the equipment's comp on each access; EquipmentSource must carry that
+    /// comp.
+    /// </summary>
+    public virtual int shootMode
+    {
+        get
+        {
+            return this.EquipmentSource.TryGetComp<CompEquippableAbilityWithDifferentMode>().mode;
+        }
+    }
+
+    protected override bool TryCastShot()
+    {
+        // A target thing on another map cannot be shot; returning false means no shot was taken.
+        if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
+        {
+            return false;
+        }
+        ThingDef def;
+        def = this.Projectile;
+        def = this.Projectile;
+        if (def == null)
+        {
+            return false;
+        }
+        ShootLine shootLine;
+        bool flag = this.TryFindShootLineFromTo(this.caster.Position, this.currentTarget, out shootLine, false);
+        // With stopBurstWithoutLos set, a blocked line ends the shot; otherwise the shot goes on
+        // with the line returned.
+        if (this.verbProps.stopBurstWithoutLos && !flag)
+        {
+            return false;
+        }
+        if (this.EquipmentSource != null)
+        {
+            CompChangeableProjectile comp = this.EquipmentSource.GetComp<CompChangeableProjectile>();
+            if (comp != null)
+            {
+                comp.Notify_ProjectileLaunched();
+            }
+            CompApparelVerbOwner_Charged comp2 = this.EquipmentSource.GetComp<CompApparelVerbOwner_Charged>();
+            if (comp2 != null)
+            {
+                // Uses up one charge of a charged verb owner.
+                comp2.UsedOnce();
+            }
+        }
+        this.lastShotTick = Find.TickManager.TicksGame;
+        // By default the variable named equipmentSource holds the instigator (the caster) and
+        // manningPawn holds the launcher (the equipment). For a manned turret, the manning pawn
+        // becomes the instigator and the turret the launcher.
+        Thing equipmentSource = this.caster;
+        Thing manningPawn = this.EquipmentSource;
+        CompMannable compMannable = this.caster.TryGetComp<CompMannable>();
+        if (((compMannable != null) ? compMannable.ManningPawn : null) != null)
+        {
+            equipmentSource = compMannable.ManningPawn;
+            manningPawn = this.caster;
+        }
+        Vector3 drawPos = this.caster.DrawPos;
+        Projectile projectile2 = (Projectile)GenSpawn.Spawn(def, shootLine.Source, this.caster.Map, WipeMode.Vanish);
+        CompUniqueWeapon compUniqueWeapon;
+        // For each unique weapon trait, a damage override replaces the previous one, so the last
+        // trait with an override wins. Extra damages are appended, and the list is created on
+        // first use.
+        if (manningPawn.TryGetComp(out compUniqueWeapon))
+        {
+            foreach (WeaponTraitDef weaponTraitDef in compUniqueWeapon.TraitsListForReading)
+            {
+                if (weaponTraitDef.damageDefOverride != null)
+                {
+                    projectile2.damageDefOverride = weaponTraitDef.damageDefOverride;
+                }
+                if (!weaponTraitDef.extraDamages.NullOrEmpty<ExtraDamage>())
+                {
+                    List<ExtraDamage> extraDamages = projectile2.extraDamages;
+                    if (extraDamages == null)
+                    {
+                        List<ExtraDamage> list2 = new List<ExtraDamage>();
+                        projectile2.extraDamages = list2;
+                    }
+                    projectile2.extraDamages.AddRange(weaponTraitDef.extraDamages);
+                }
+            }
+        }
+        // Mode 1: one meteor, spawned on the caster's cell, with that cell as root and the target
+        // cell as core.
+        if (shootMode == 1)
+        {
+            ThingDef def2 = ThingDefOf.TH_Meteor;
+            if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
+            {
+                return false;
+            }
+            Thing thing = ThingMaker.MakeThing(def2, null);
+            // These are set before GenSpawn.Spawn so they are in place when the thing's spawn code
+            // runs.
+            thing.TryGetComp<CompDanmakuSource>().core = this.currentTarget.Cell;
+            thing.TryGetComp<CompDanmakuSource>().root = this.caster.Position;
+            // Heading: the negated angle from the caster's cell to the target cell.
+            thing.TryGetComp<CompDanmakuSource>().angle = -this.caster.Position.ToVector2().AngleTo(this.currentTarget.Cell.ToVector2());
+            // Null when the caster is not a pawn.
+            thing.TryGetComp<CompDanmakuSource>().pawn = this.caster as Pawn;
+            GenSpawn.Spawn(thing, this.caster.Position, this.caster.Map);
+            return true;
+        }
+        else if (shootMode == 2)
+        {
+            ThingDef def2 = ThingDefOf.TH_Comet;
+            if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
+            {
+                return false;
+            }
+            int i;
+            // All six things get identical data, so any spread among them has to come from the
+            // spawned things themselves.
+            for (i = 0; i < 6; i++)
+            {
+                Thing thing = ThingMaker.MakeThing(def2, null);
+                thing.TryGetComp<CompDanmakuSource>().core = this.currentTarget.Cell;
+                thing.TryGetComp<CompDanmakuSource>().root = this.caster.Position;
+                thing.TryGetComp<CompDanmakuSource>().angle = -this.caster.Position.ToVector2().AngleTo(this.currentTarget.Cell.ToVector2());
+                thing.TryGetComp<CompDanmakuSource>().pawn = this.caster as Pawn;
+                GenSpawn.Spawn(thing, this.caster.Position, this.caster.Map);
+            }
+            return true;
+        }
+        else if (shootMode == 3)
+        {
+            def = ThingDefOf.TH_Meteorolite;
+            // A forced miss applies only when the miss radius exceeds 0.5. For a pawn instigator
+            // the radius is scaled, then adjusted for the distance to the target.
+            if (this.verbProps.ForcedMissRadius > 0.5f)
+            {
+                float num = this.verbProps.ForcedMissRadius;
+                Pawn pawn;
+                if ((pawn = (equipmentSource as Pawn)) != null)
+                {
+                    num *= this.verbProps.GetForceMissFactorFor(manningPawn, pawn);
+                }
+                float num2 = VerbUtility.CalculateAdjustedForcedMiss(num, this.currentTarget.Cell - this.caster.Position);
+                if (num2 > 0.5f)
+                {
+                    IntVec3 forcedMissTarget = base.GetForcedMissTarget(num2);
+                    // When the forced-miss cell differs from the target, the shot goes there. Half
+                    // the time it may hit anything, otherwise only world objects, and non-target
+                    // pawns are removed when they cannot be hit now.
+                    if (forcedMissTarget != this.currentTarget.Cell)
+                    {
+                        ProjectileHitFlags projectileHitFlags = ProjectileHitFlags.NonTargetWorld;
+                        if (Rand.Chance(0.5f))
+                        {
+                            projectileHitFlags = ProjectileHitFlags.All;
+                        }
+                        if (!this.canHitNonTargetPawnsNow)
+                        {
+                            projectileHitFlags &= ~ProjectileHitFlags.NonTargetPawns;
+                        }
+                        projectile2.Launch(equipmentSource, drawPos, forcedMissTarget, this.currentTarget, projectileHitFlags, this.preventFriendlyFire, manningPawn, null);
+                        return true;
+                    }
+                }
+            }
+            ShotReport shotReport = ShotReport.HitReportFor(this.caster, this, this.currentTarget);
+            Thing randomCoverToMissInto = shotReport.GetRandomCoverToMissInto();
+            ThingDef targetCoverDef = (randomCoverToMissInto != null) ? randomCoverToMissInto.def : null;
+            // If the verb can go wild and the aim roll fails, the destination is moved off target.
+            // The check tells ChangeDestToMissWild whether the projectile flies overhead.
+            if (this.verbProps.canGoWild && !Rand.Chance(shotReport.AimOnTargetChance_IgnoringPosture))
+            {
+                bool flipped;
+                if (projectile2 == null)
+                {
+                    flipped = false;
+                }
+                else
+                {
+                    ThingDef def2 = projectile2.def;
+                    flipped = (def2?.projectile != null);
+                }
+                bool flag2 = flipped && projectile2.def.projectile.flyOverhead;
+                shootLine.ChangeDestToMissWild(shotReport.AimOnTargetChance_StandardTarget, flag2, this.caster.Map);
+                ProjectileHitFlags projectileHitFlags2 = ProjectileHitFlags.NonTargetWorld;
+                // Half the time, a wild shot may also hit non-target pawns.
+                if (Rand.Chance(0.5f) && this.canHitNonTargetPawnsNow)
+                {
+                    projectileHitFlags2 |= ProjectileHitFlags.NonTargetPawns;
+                }
+                projectile2.Launch(equipmentSource, drawPos, shootLine.Dest, this.currentTarget, projectileHitFlags2, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                return true;
+            }
+            // A target that can use cover and fails the pass-cover roll has the shot sent into a
+            // random piece of cover.
+            if (this.currentTarget.Thing != null && this.currentTarget.Thing.def.CanBenefitFromCover && !Rand.Chance(shotReport.PassCoverChance))
+            {
+                ProjectileHitFlags projectileHitFlags3 = ProjectileHitFlags.NonTargetWorld;
+                if (this.canHitNonTargetPawnsNow)
+                {
+                    projectileHitFlags3 |= ProjectileHitFlags.NonTargetPawns;
+                }
+                projectile2.Launch(equipmentSource, drawPos, randomCoverToMissInto, this.currentTarget, projectileHitFlags3, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                return true;
+            }
+            // Direct hit on the intended target. Non-target pawns are added when allowed, and
+            // world objects are added when aiming at a cell or at a thing that fills its cell
+            // fully.
+            ProjectileHitFlags projectileHitFlags4 = ProjectileHitFlags.IntendedTarget;
+            if (this.canHitNonTargetPawnsNow)
+            {
+                projectileHitFlags4 |= ProjectileHitFlags.NonTargetPawns;
+            }
+            if (this.currentTarget.Thing == null || this.currentTarget.Thing.def.Fillage == FillCategory.Full)
+            {
+                projectileHitFlags4 |= ProjectileHitFlags.NonTargetWorld;
+            }
+            // Aim at the thing itself when there is one, else at the end of the shoot line.
+            if (this.currentTarget.Thing != null)
+            {
+                projectile2.Launch(equipmentSource, drawPos, this.currentTarget, this.currentTarget, projectileHitFlags4, this.preventFriendlyFire, manningPawn, targetCoverDef);
+            }
+            else
+            {
+                projectile2.Launch(equipmentSource, drawPos, shootLine.Dest, this.currentTarget, projectileHitFlags4, this.preventFriendlyFire, manningPawn, targetCoverDef);
+            }
+        }
+        // Mode 3's direct hit and any mode outside 1 to 3 reach this point, and both report the
+        // shot as taken.
+        return true;
+    }
+
+}
