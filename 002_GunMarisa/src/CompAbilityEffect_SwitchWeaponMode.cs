@@ -29,6 +29,15 @@ public class CompEquippableAbilityWithDifferentMode : CompEquippable
     /// Fire mode read by the verb on each shot; ApplyInner keeps it within 1 to 3.
     /// </summary>
     public int mode = 1;
+
+    /// <summary>
+    /// Hands the props' switch ability to the pawn that equips the weapon.
+    /// </summary>
+    public override void Notify_Equipped(Pawn pawn)
+    {
+        base.Notify_Equipped(pawn);
+        pawn.abilities.GainAbility(((CompProperties_EquippableAbilityWithDifferentMode)props).abilityDef);
+    }
 }
 public class CompAbilityEffect_SwitchWeaponMode : CompAbilityEffect_WithDuration
 {
