@@ -113,7 +113,6 @@ namespace RimWorld
         public List<Ability> abilities = new List<Ability>();
         public Pawn_AbilityTracker(Pawn pawn) => this.pawn = pawn;
         public void GainAbility(AbilityDef def) => abilities.Add(new Ability(pawn, def));
-        public Ability GetAbility(AbilityDef def) => abilities.FirstOrDefault(a => a.def == def);
         public void AbilitiesTick() => abilities.ForEach(a => a.AbilityTick());
     }
 
