@@ -1,7 +1,7 @@
 /*
  * Stand-in for the game host's things: spawning on a map cell, moving, ticking, taking damage and
- * being destroyed, comps made from the def's comps, motes, and the no-op drawing and saving helpers
- * the mods call. Only the members the mods and the start call are here.
+ * being destroyed, comps made from the def's comps, motes, saving in memory, and the no-op drawing
+ * helpers the mods call. Only the members the mods and the start call are here.
  */
 using System;
 using System.Collections.Generic;
@@ -208,10 +208,38 @@ namespace Verse
         public static Mesh GridPlane(Vector2 size) => new Mesh();
     }
 
-    /// <summary>No saving here: looks leave the value as it is.</summary>
+    public enum LoadSaveMode { Inactive, Saving, LoadingVars }
+
+    /// <summary>
+    /// The save file: while saving, each look stores its value under its label; while loading, it
+    /// reads the value back, or the default when the label was not saved. Otherwise looks do nothing.
+    /// </summary>
+    public static class Scribe
+    {
+        public static LoadSaveMode mode;
+        internal static readonly Dictionary<string, object> saved = new Dictionary<string, object>();
+    }
+
     public static class Scribe_Values
     {
-        public static void Look<T>(ref T value, string label, T defaultValue = default, bool forceSave = false) { }
+        public static void Look<T>(ref T value, string label, T defaultValue = default, bool forceSave = false)
+        {
+            if (Scribe.mode == LoadSaveMode.Saving) Scribe.saved[label] = value;
+            else if (Scribe.mode == LoadSaveMode.LoadingVars) value = Scribe.saved.TryGetValue(label, out object v) ? (T)v : defaultValue;
+        }
+    }
+
+    public enum LookMode { Reference }
+
+    /// <summary>Saves a copy of the list; references load as the same things.</summary>
+    public static class Scribe_Collections
+    {
+        public static void Look<T>(ref List<T> list, string label, LookMode lookMode)
+        {
+            List<T> copy = list?.ToList();
+            Scribe_Values.Look(ref copy, label);
+            if (Scribe.mode == LoadSaveMode.LoadingVars) list = copy;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -55,6 +55,7 @@ public class ModJobsTests
         Thing wall = Host.Spawn<Thing>("Wall", map, 16, 20);
         shooter.equipment.PrimaryEq.PrimaryVerb.TryStartCastOn(first);
         Assert.Single(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Meteor);
+        Assert.DoesNotContain(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Meteorolite);
         Host.Tick(80);
         Assert.Equal(40f, Severity(first, "MagicalR360"));
         Assert.Equal(40f, Severity(second, "MagicalR360"));
@@ -82,6 +83,7 @@ public class ModJobsTests
         Pawn[] line = Enumerable.Range(17, 7).Select(z => Host.NewPawn(map, 10, z)).ToArray();
         shooter.equipment.PrimaryEq.PrimaryVerb.TryStartCastOn(line[3]);
         Assert.Equal(6, map.spawnedThings.Count(t => t.def == GunMarisa.ThingDefOf.TH_Comet));
+        Assert.DoesNotContain(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Meteorolite);
         Host.Tick(40);
         Assert.Equal(6 * 35f, line.Sum(p => Severity(p, "MagicalR360")));
         Assert.DoesNotContain(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Comet || t.def == GunMarisa.ThingDefOf.TH_Comet_b);
@@ -105,6 +107,43 @@ public class ModJobsTests
         Host.Tick(40);
         Assert.Equal(11, wall.Sum(w => w.def.maxHitPoints - w.HitPoints));
         Assert.True(fragment.Destroyed);
+    }
+
+    /// <summary>Saves the shot's looks, destroys it, and spawns a new one loaded from them in its cell.</summary>
+    static Thing SaveAndReload(Thing shot)
+    {
+        Map map = shot.Map;
+        IntVec3 cell = shot.Position;
+        Scribe.mode = LoadSaveMode.Saving;
+        shot.ExposeData();
+        shot.Destroy();
+        Thing loaded = ThingMaker.MakeThing(shot.def);
+        Scribe.mode = LoadSaveMode.LoadingVars;
+        loaded.ExposeData();
+        Scribe.mode = LoadSaveMode.Inactive;
+        loaded.Position = cell;
+        loaded.SpawnSetup(map, true);
+        return loaded;
+    }
+
+    [Fact]
+    public void GunMarisa_ShotsReloadedInFlightKeepTheirCourse()
+    {
+        var (map, shooter, _) = Range(2);
+        shooter.equipment.PrimaryEq.PrimaryVerb.TryStartCastOn(new IntVec3(5, 0, 38));
+        Host.Tick(2);
+        map.spawnedThings.Where(t => t.def == GunMarisa.ThingDefOf.TH_Comet).ToList().ForEach(c => SaveAndReload(c));
+        Host.Tick(28);
+        Assert.DoesNotContain(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Comet);
+        Assert.All(map.spawnedThings.Where(t => t.def == GunMarisa.ThingDefOf.TH_Comet_b), f => Assert.InRange(f.Position.x, 0, 10));
+        (map, shooter, _) = Range(1);
+        Pawn target = Host.NewPawn(map, 5, 32);
+        shooter.equipment.PrimaryEq.PrimaryVerb.TryStartCastOn(target);
+        Host.Tick(2);
+        SaveAndReload(map.spawnedThings.Single(t => t.def == GunMarisa.ThingDefOf.TH_Meteor));
+        Host.Tick(30);
+        Assert.Equal(40f, Severity(target, "MagicalR360"));
+        Assert.Equal(0f, Host.Damage(shooter));
     }
 
     [Fact]

@@ -66,8 +66,8 @@ namespace GunMarisa
         #region Public Methods
 
         /// <summary>
-        /// Saves the exact position, source points and offset angle; on reload SpawnSetup skips its
-        /// setup, so these saved values are what the shot resumes with.
+        /// Saves the exact position, source points, step length and both angles; on reload
+        /// SpawnSetup skips its setup, so these saved values are what the shot resumes with.
         /// </summary>
         public override void ExposeData()
         {
@@ -77,8 +77,9 @@ namespace GunMarisa
             Scribe_Values.Look(ref core, "core");
             Scribe_Values.Look(ref direction, "direction");
             Scribe_Values.Look(ref fixedRadius, "fixedRadius");
-            Scribe_Values.Look(ref direction, "direction");
+            Scribe_Values.Look(ref angle2, "angle2");
             Scribe_Values.Look(ref angle, "angle");
+            Scribe_Values.Look(ref real, "real");
         }
 
         public override void SpawnSetup(Map map, bool respawningAfterLoad)

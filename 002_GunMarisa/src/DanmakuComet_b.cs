@@ -61,8 +61,8 @@ public class DanmakuComet_b : ThingWithComps
     private static Material material = MaterialPool.MatFrom("Weapons/Bullet/Bullet_MagicBlast", ShaderDatabase.Transparent, MapMaterialRenderQueues.Tornado);
     public override Vector2 DrawSize => new Vector2(100, 100);
     /// <summary>
-    /// Saves the float position, the root and core cells, the radius and the heading offset so a
-    /// reloaded comet resumes from them.
+    /// Saves the float position, the root and core cells, the radius, the base heading and the
+    /// heading offset so a reloaded comet resumes from them.
     /// </summary>
     public override void ExposeData()
     {
@@ -72,7 +72,7 @@ public class DanmakuComet_b : ThingWithComps
         Scribe_Values.Look(ref core, "core", default(Vector2));
         Scribe_Values.Look(ref direction, "direction", 0f);
         Scribe_Values.Look(ref fixedRadius, "fixedRadius", 0f);
-        Scribe_Values.Look(ref direction, "direction", 0f);
+        Scribe_Values.Look(ref angle2, "angle2", 0f);
         Scribe_Values.Look(ref angle, "angle", 0f);
     }
     public override void SpawnSetup(Map map, bool respawningAfterLoad)

@@ -66,8 +66,9 @@ namespace GunMarisa
             Scribe_Values.Look(ref core, "core");
             Scribe_Values.Look(ref direction, "direction");
             Scribe_Values.Look(ref fixedRadius, "fixedRadius");
-            Scribe_Values.Look(ref direction, "direction");
+            Scribe_Values.Look(ref angle2, "angle2");
             Scribe_Values.Look(ref angle, "angle");
+            Scribe_Collections.Look(ref hitpawns, "hitpawns", LookMode.Reference);
         }
 
         public override void SpawnSetup(Map map, bool respawningAfterLoad)
@@ -221,7 +222,7 @@ namespace GunMarisa
 			{
 				// The current cell is scanned first, so a wall here ends the shot before the cells
 				// crossed since the last tick are checked.
-				foreach (Thing thing in this.Position.GetThingList(this.Map))
+				foreach (Thing thing in this.Position.GetThingList(this.Map).ToList())
 				{
 					if (thing is Pawn)
 					{
@@ -253,7 +254,7 @@ namespace GunMarisa
 						// a pawn already hit, here or on earlier ticks, from being hurt twice.
 						foreach (IntVec3 cell in GenSight.BresenhamCellsBetween(lastIntPosition.x, lastIntPosition.z, Position.x, Position.z))
 						{
-							foreach (Thing thing in cell.GetThingList(Map))
+							foreach (Thing thing in cell.GetThingList(Map).ToList())
 							{
 								if (thing is Pawn)
 								{

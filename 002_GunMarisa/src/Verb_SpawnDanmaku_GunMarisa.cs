@@ -1,11 +1,11 @@
 /*
  * Fires according to the mode stored on the equipment's CompEquippableAbilityWithDifferentMode.
  * Mode 1 spawns one TH_Meteor thing and mode 2 spawns six TH_Comet things at the caster, each
- * carrying launch data in its CompDanmakuSource. Mode 3 launches the spawned projectile using the
- * standard forced-miss, wild-miss, cover and hit rules. Before branching, TryCastShot checks the
- * target's map, the projectile def and the line of sight, notifies the equipment's comps, records
- * the shot tick, and spawns the projectile with weapon trait damage applied. The mode is read on
- * every shot, so a switch takes effect on the next cast.
+ * carrying launch data in its CompDanmakuSource; both remove the spawned projectile. Mode 3
+ * launches it using the standard forced-miss, wild-miss, cover and hit rules. Before branching,
+ * TryCastShot checks the target's map, the projectile def and the line of sight, notifies the
+ * equipment's comps, records the shot tick, and spawns the projectile with weapon trait damage
+ * applied. The mode is read on every shot, so a switch takes effect on the next cast.
  */
 using System.Collections.Generic;
 using RimWorld;
@@ -115,6 +115,7 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
         // cell as core.
         if (shootMode == 1)
         {
+            projectile2.Destroy(DestroyMode.Vanish);
             ThingDef def2 = ThingDefOf.TH_Meteor;
             if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
             {
@@ -134,6 +135,7 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
         }
         else if (shootMode == 2)
         {
+            projectile2.Destroy(DestroyMode.Vanish);
             ThingDef def2 = ThingDefOf.TH_Comet;
             if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
             {

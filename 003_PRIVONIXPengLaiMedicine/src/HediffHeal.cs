@@ -62,7 +62,7 @@ public class HediffComp_Heal : HediffComp
 {
     public int tick;
 
-    public HediffCompProperties_PengLaiMedicineHeal Props => (HediffCompProperties_PengLaiMedicineHeal)props;
+    public HediffCompProperties_Heal Props => (HediffCompProperties_Heal)props;
 
     public override void CompPostTick(ref float severityAdjustment)
     {
