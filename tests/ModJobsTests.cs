@@ -110,7 +110,7 @@ public class ModJobsTests
     }
 
     /// <summary>Saves the shot's looks, destroys it, and spawns a new one loaded from them in its cell.</summary>
-    static Thing SaveAndReload(Thing shot)
+    static void SaveAndReload(Thing shot)
     {
         Map map = shot.Map;
         IntVec3 cell = shot.Position;
@@ -123,7 +123,6 @@ public class ModJobsTests
         Scribe.mode = LoadSaveMode.Inactive;
         loaded.Position = cell;
         loaded.SpawnSetup(map, true);
-        return loaded;
     }
 
     [Fact]
@@ -132,7 +131,7 @@ public class ModJobsTests
         var (map, shooter, _) = Range(2);
         shooter.equipment.PrimaryEq.PrimaryVerb.TryStartCastOn(new IntVec3(5, 0, 38));
         Host.Tick(2);
-        map.spawnedThings.Where(t => t.def == GunMarisa.ThingDefOf.TH_Comet).ToList().ForEach(c => SaveAndReload(c));
+        map.spawnedThings.Where(t => t.def == GunMarisa.ThingDefOf.TH_Comet).ToList().ForEach(SaveAndReload);
         Host.Tick(28);
         Assert.DoesNotContain(map.spawnedThings, t => t.def == GunMarisa.ThingDefOf.TH_Comet);
         Assert.All(map.spawnedThings.Where(t => t.def == GunMarisa.ThingDefOf.TH_Comet_b), f => Assert.InRange(f.Position.x, 0, 10));
