@@ -68,7 +68,7 @@ public class CompTrailEffect : ThingComp
         // 创建并生成光效
         var mote = (MoteThrown)ThingMaker.MakeThing(cometSprites[index]);
         // Random scale from 0 to 0.6.
-        mote.Scale = mote.Scale = UnityEngine.Random.Range(0f, 0.6f);
+        mote.Scale = UnityEngine.Random.Range(0f, 0.6f);
         mote.rotationRate = 45f;
         mote.exactPosition = moteDrawPos;
         mote.SetVelocity(0f, 0f);

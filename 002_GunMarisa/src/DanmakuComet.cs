@@ -89,11 +89,9 @@ namespace GunMarisa
             {
                 root = this.TryGetComp<CompDanmakuSource>().root.ToVector2();
                 core = this.TryGetComp<CompDanmakuSource>().core.ToVector2();
-                Vector3 s = base.Position.ToVector3Shifted();
-                Vector3 t = this.TryGetComp<CompDanmakuSource>().root.ToVector3();
-                IntVec3 r = this.TryGetComp<CompDanmakuSource>().root;
+                Vector3 spawnCenter = base.Position.ToVector3Shifted();
 
-                realPosition = new Vector2(s.x,s.z);
+                realPosition = new Vector2(spawnCenter.x, spawnCenter.z);
                 real = UnityEngine.Random.Range(0.5f, 0.8f);
                 direction = realPosition.AngleTo(root) + 90;
                 fixedRadius = Vector2.Distance(realPosition, root);
@@ -122,7 +120,7 @@ namespace GunMarisa
                 // the root are passed after about 22 ticks.
                 realPosition += new Vector2(Mathf.Cos(((angle2 + angle) * Mathf.PI) / 180) * real, Mathf.Sin(((angle2 + angle) * Mathf.PI) / 180) * real);
 
-                IntVec3 a = new Vector3(realPosition.x, 0, realPosition.y).ToIntVec3();
+                IntVec3 intPosition = new Vector3(realPosition.x, 0, realPosition.y).ToIntVec3();
 
                 if (fixedRadius > 13)
                 {
@@ -145,11 +143,11 @@ namespace GunMarisa
                     Destroy();
 
                 }
-                else if (a.InBounds(Map))
+                else if (intPosition.InBounds(Map))
                 {
                     // The cell follows the exact position so map queries and DamageCloseThings see
                     // where the shot is now.
-                    Position = a;
+                    Position = intPosition;
                     if (lastPosition != x)
                     {
 
@@ -157,7 +155,7 @@ namespace GunMarisa
                         SpawnTrailMote();
                         // Draws the tail from the new point back to the previous one.
                         FleckMaker.ConnectingLine(new Vector3(realPosition.x, 0, realPosition.y), lastPosition, FleckDefOf.MRS_Tail, Map, 0.3f);
-                        Position = a;
+                        Position = intPosition;
                         DamageCloseThings();
                     }
                 }
@@ -176,7 +174,7 @@ namespace GunMarisa
         /// </summary>
         void SpawnTrailMote()
         {
-            List<ThingDef> gg = new List<ThingDef>
+            List<ThingDef> cometSprites = new List<ThingDef>
                 {
                     ThingDefOf.Mote_StarTail,
                     ThingDefOf.Mote_StarTaila,
@@ -184,19 +182,19 @@ namespace GunMarisa
 
                 };
 
-            Vector3 vector = base.DrawPos;
-            vector.y = AltitudeLayer.MoteOverhead.AltitudeFor();
+            Vector3 moteDrawPos = base.DrawPos;
+            moteDrawPos.y = AltitudeLayer.MoteOverhead.AltitudeFor();
 
-            vector.x = UnityEngine.Random.Range(vector.x - 1f, vector.x + 1f);
-            vector.z = UnityEngine.Random.Range(vector.z - 1f, vector.z + 1f);
+            moteDrawPos.x = UnityEngine.Random.Range(moteDrawPos.x - 1f, moteDrawPos.x + 1f);
+            moteDrawPos.z = UnityEngine.Random.Range(moteDrawPos.z - 1f, moteDrawPos.z + 1f);
             // The integer overload excludes 3, so the index is 0, 1 or 2.
-            int rt = UnityEngine.Random.Range(0, 3);
-            MoteThrown safe = (MoteThrown)ThingMaker.MakeThing(gg[rt]);
-            safe.Scale = safe.Scale = UnityEngine.Random.Range(0f, 0.4f);
-            safe.rotationRate = 45f;
-            safe.exactPosition = vector;
-            safe.SetVelocity(0, 0);
-            GenSpawn.Spawn(safe, Position, Map);
+            int index = UnityEngine.Random.Range(0, 3);
+            MoteThrown mote = (MoteThrown)ThingMaker.MakeThing(cometSprites[index]);
+            mote.Scale = UnityEngine.Random.Range(0f, 0.4f);
+            mote.rotationRate = 45f;
+            mote.exactPosition = moteDrawPos;
+            mote.SetVelocity(0, 0);
+            GenSpawn.Spawn(mote, Position, Map);
 
 
         }

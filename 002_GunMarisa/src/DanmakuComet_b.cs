@@ -85,12 +85,10 @@ public class DanmakuComet_b : ThingWithComps
         // 确定生成点和中心点，确定轨迹种类，初始角度，轨迹范围，轨迹速度
         root = this.TryGetComp<CompDanmakuSource>().root.ToVector2();
         core = this.TryGetComp<CompDanmakuSource>().core.ToVector2();
-        Vector3 init = this.TryGetComp<CompDanmakuSource>().root.ToVector3();
-        IntVec3 initp = this.TryGetComp<CompDanmakuSource>().root;
-        Vector3 ps = this.Position.ToVector3Shifted();
+        Vector3 spawnCenter = this.Position.ToVector3Shifted();
         // Starts from the centre of the spawn cell. The verb spawns the thing on the root cell, so
         // the start is about 0.7 cells from root.
-        realPosition = new Vector2(ps.x, ps.z);
+        realPosition = new Vector2(spawnCenter.x, spawnCenter.z);
         real = Range(0.5f, 0.8f);
         direction = Vector2Utility.AngleTo(realPosition, root) + 90;
         fixedRadius = Vector2.Distance(realPosition, root);
@@ -127,7 +125,7 @@ public class DanmakuComet_b : ThingWithComps
         // Step 0.15 cells along angle + angle2 degrees. For example, a heading of 90 gives (cos
         // 90, sin 90) * 0.15 = (0, 0.15), a move along z.
         realPosition += new Vector2(Mathf.Cos((angle + angle2) * Mathf.PI / 180) * 0.15f, Mathf.Sin((angle + angle2) * Mathf.PI / 180) * 0.15f);
-        IntVec3 intp = new Vector3(realPosition.x, 0f, realPosition.y).ToIntVec3();
+        IntVec3 intPosition = new Vector3(realPosition.x, 0f, realPosition.y).ToIntVec3();
         if (fixedRadius > 10f)
         {
             this.Destroy(DestroyMode.Vanish);
@@ -135,14 +133,14 @@ public class DanmakuComet_b : ThingWithComps
         }
 
         // Leaving the map destroys the comet before Position is set to an out-of-bounds cell.
-        if (intp.InBounds(base.Map))
+        if (intPosition.InBounds(base.Map))
         {
-            base.Position = intp;
+            base.Position = intPosition;
             if (lastPosition != x)
             {
                 // Tail line covering the 0.15-cell segment travelled this tick.
                 FleckMaker.ConnectingLine(new Vector3(realPosition.x, 0f, realPosition.y), lastPosition, FleckDefOf.MRS_Tail, base.Map, .3f);
-                base.Position = intp;
+                base.Position = intPosition;
                 DamageCloseThings();           
             }
         }

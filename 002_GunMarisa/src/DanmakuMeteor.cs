@@ -81,10 +81,8 @@ namespace GunMarisa
                 // wherever it was spawned.
                 base.Position = this.TryGetComp<CompDanmakuSource>().root;
                 core = this.TryGetComp<CompDanmakuSource>().core.ToVector2();
-                Vector3 s = base.Position.ToVector3Shifted();
-                realPosition = new Vector2(s.x, s.z);
-                Vector3 t = this.TryGetComp<CompDanmakuSource>().root.ToVector3();
-                IntVec3 r = this.TryGetComp<CompDanmakuSource>().root;
+                Vector3 spawnCenter = base.Position.ToVector3Shifted();
+                realPosition = new Vector2(spawnCenter.x, spawnCenter.z);
                 // Starting step length; Tick raises it up to 0.8.
                 real = 0.4f;
                 direction = realPosition.AngleTo(root) + 90;
@@ -134,7 +132,7 @@ namespace GunMarisa
                 // The heading is angle2 alone, in degrees, with cos feeding x and sin feeding z.
                 realPosition +=new Vector2(Mathf.Cos(angle2 * Mathf.PI / 180) * real, Mathf.Sin(angle2 * Mathf.PI / 180) * real);
                 
-                IntVec3 a = new Vector3(realPosition.x, 0, realPosition.y).ToIntVec3();
+                IntVec3 intPosition = new Vector3(realPosition.x, 0, realPosition.y).ToIntVec3();
 
                 // Uses the pre-move distance from the root; at full speed, 48 cells take about 60
                 // ticks.
@@ -142,16 +140,16 @@ namespace GunMarisa
                 {
                     Destroy();
                 }
-                else if (a.InBounds(Map))
+                else if (intPosition.InBounds(Map))
                 {
-                    Position = a;
+                    Position = intPosition;
                     if (lastPosition != x)
                     {
 
 
                         SpawnTrailMote();
                         FleckMaker.ConnectingLine(new Vector3(realPosition.x, 0, realPosition.y), lastPosition, FleckDefOf.MRS_Tail, Map, 0.3f);
-                        Position = a;
+                        Position = intPosition;
                         DamageCloseThings();
                     }
                 }
@@ -167,7 +165,7 @@ namespace GunMarisa
         /// </summary>
         void SpawnTrailMote()
         {
-            List<ThingDef> gg = new List<ThingDef>
+            List<ThingDef> cometSprites = new List<ThingDef>
                 {
                     ThingDefOf.Mote_StarTail,
                     ThingDefOf.Mote_StarTaila,
@@ -175,18 +173,18 @@ namespace GunMarisa
 
                 };
 
-            Vector3 vector = base.DrawPos;
-            vector.y = AltitudeLayer.MoteOverhead.AltitudeFor();
+            Vector3 moteDrawPos = base.DrawPos;
+            moteDrawPos.y = AltitudeLayer.MoteOverhead.AltitudeFor();
 
-            vector.x = UnityEngine.Random.Range(vector.x - 1f, vector.x + 1f);
-            vector.z = UnityEngine.Random.Range(vector.z - 1f, vector.z + 1f);
-            int rt = UnityEngine.Random.Range(0, 3);
-            MoteThrown safe = (MoteThrown)ThingMaker.MakeThing(gg[rt]);
-            safe.Scale = safe.Scale = UnityEngine.Random.Range(0f, 0.8f);
-            safe.rotationRate = 45f;
-            safe.exactPosition = vector;
-            safe.SetVelocity(0, 0);
-            GenSpawn.Spawn(safe, Position, Map);
+            moteDrawPos.x = UnityEngine.Random.Range(moteDrawPos.x - 1f, moteDrawPos.x + 1f);
+            moteDrawPos.z = UnityEngine.Random.Range(moteDrawPos.z - 1f, moteDrawPos.z + 1f);
+            int index = UnityEngine.Random.Range(0, 3);
+            MoteThrown mote = (MoteThrown)ThingMaker.MakeThing(cometSprites[index]);
+            mote.Scale = UnityEngine.Random.Range(0f, 0.8f);
+            mote.rotationRate = 45f;
+            mote.exactPosition = moteDrawPos;
+            mote.SetVelocity(0, 0);
+            GenSpawn.Spawn(mote, Position, Map);
 
 
         }
