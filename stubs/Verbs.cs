@@ -230,13 +230,4 @@ namespace RimWorld
     {
         public Pawn ManningPawn;
     }
-
-    /// <summary>Holds no member the mods call; it is here for their `using static`.</summary>
-    public class ColonistBar { }
-}
-
-namespace RimWorld.Planet
-{
-    /// <summary>Holds no member the mods call; it is here for their `using`.</summary>
-    public class World { }
 }

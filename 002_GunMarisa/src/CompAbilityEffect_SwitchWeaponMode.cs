@@ -6,7 +6,6 @@
  */
 using Verse;
 using RimWorld;
-using static System.Collections.Specialized.BitVector32;
 using UnityEngine;
 using Verse.AI;
 

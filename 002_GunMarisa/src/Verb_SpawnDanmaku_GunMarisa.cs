@@ -12,12 +12,8 @@ using RimWorld;
 using Verse;
 using UnityEngine;//导入实现美观的颜色库和矢量库
 using Verse.AI;
-using static RimWorld.ColonistBar;
-using static System.Collections.Specialized.BitVector32;
 
 using Verse.Sound;
-using RimWorld.Planet;
-using GunMarisa;
 
 namespace GunMarisa;
 
