@@ -40,18 +40,16 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
         {
             return false;
         }
-        ThingDef def;
-        def = this.Projectile;
-        def = this.Projectile;
+        ThingDef def = this.Projectile;
         if (def == null)
         {
             return false;
         }
         ShootLine shootLine;
-        bool flag = this.TryFindShootLineFromTo(this.caster.Position, this.currentTarget, out shootLine, false);
+        bool foundShootLine = this.TryFindShootLineFromTo(this.caster.Position, this.currentTarget, out shootLine, false);
         // With stopBurstWithoutLos set, a blocked line ends the shot; otherwise the shot goes on
         // with the line returned.
-        if (this.verbProps.stopBurstWithoutLos && !flag)
+        if (this.verbProps.stopBurstWithoutLos && !foundShootLine)
         {
             return false;
         }
@@ -62,48 +60,45 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
             {
                 comp.Notify_ProjectileLaunched();
             }
-            CompApparelVerbOwner_Charged comp2 = this.EquipmentSource.GetComp<CompApparelVerbOwner_Charged>();
-            if (comp2 != null)
+            CompApparelVerbOwner_Charged compCharged = this.EquipmentSource.GetComp<CompApparelVerbOwner_Charged>();
+            if (compCharged != null)
             {
                 // Uses up one charge of a charged verb owner.
-                comp2.UsedOnce();
+                compCharged.UsedOnce();
             }
         }
         this.lastShotTick = Find.TickManager.TicksGame;
-        // By default the variable named equipmentSource holds the instigator (the caster) and
-        // manningPawn holds the launcher (the equipment). For a manned turret, the manning pawn
-        // becomes the instigator and the turret the launcher.
-        Thing equipmentSource = this.caster;
-        Thing manningPawn = this.EquipmentSource;
+        // By default the caster is the instigator and the equipment the launcher. For a manned
+        // turret, the manning pawn becomes the instigator and the turret the launcher.
+        Thing instigator = this.caster;
+        Thing launcher = this.EquipmentSource;
         CompMannable compMannable = this.caster.TryGetComp<CompMannable>();
-        if (((compMannable != null) ? compMannable.ManningPawn : null) != null)
+        if (compMannable?.ManningPawn != null)
         {
-            equipmentSource = compMannable.ManningPawn;
-            manningPawn = this.caster;
+            instigator = compMannable.ManningPawn;
+            launcher = this.caster;
         }
         Vector3 drawPos = this.caster.DrawPos;
-        Projectile projectile2 = (Projectile)GenSpawn.Spawn(def, shootLine.Source, this.caster.Map, WipeMode.Vanish);
+        Projectile projectile = (Projectile)GenSpawn.Spawn(def, shootLine.Source, this.caster.Map, WipeMode.Vanish);
         CompUniqueWeapon compUniqueWeapon;
         // For each unique weapon trait, a damage override replaces the previous one, so the last
         // trait with an override wins. Extra damages are appended, and the list is created on
         // first use.
-        if (manningPawn.TryGetComp(out compUniqueWeapon))
+        if (launcher.TryGetComp(out compUniqueWeapon))
         {
             foreach (WeaponTraitDef weaponTraitDef in compUniqueWeapon.TraitsListForReading)
             {
                 if (weaponTraitDef.damageDefOverride != null)
                 {
-                    projectile2.damageDefOverride = weaponTraitDef.damageDefOverride;
+                    projectile.damageDefOverride = weaponTraitDef.damageDefOverride;
                 }
-                if (!weaponTraitDef.extraDamages.NullOrEmpty<ExtraDamage>())
+                if (!weaponTraitDef.extraDamages.NullOrEmpty())
                 {
-                    List<ExtraDamage> extraDamages = projectile2.extraDamages;
-                    if (extraDamages == null)
+                    if (projectile.extraDamages == null)
                     {
-                        List<ExtraDamage> list2 = new List<ExtraDamage>();
-                        projectile2.extraDamages = list2;
+                        projectile.extraDamages = new List<ExtraDamage>();
                     }
-                    projectile2.extraDamages.AddRange(weaponTraitDef.extraDamages);
+                    projectile.extraDamages.AddRange(weaponTraitDef.extraDamages);
                 }
             }
         }
@@ -111,13 +106,12 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
         // cell as core.
         if (shootMode == 1)
         {
-            projectile2.Destroy(DestroyMode.Vanish);
-            ThingDef def2 = ThingDefOf.TH_Meteor;
+            projectile.Destroy(DestroyMode.Vanish);
             if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
             {
                 return false;
             }
-            Thing thing = ThingMaker.MakeThing(def2, null);
+            Thing thing = ThingMaker.MakeThing(ThingDefOf.TH_Meteor, null);
             // These are set before GenSpawn.Spawn so they are in place when the thing's spawn code
             // runs.
             thing.TryGetComp<CompDanmakuSource>().core = this.currentTarget.Cell;
@@ -131,18 +125,16 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
         }
         else if (shootMode == 2)
         {
-            projectile2.Destroy(DestroyMode.Vanish);
-            ThingDef def2 = ThingDefOf.TH_Comet;
+            projectile.Destroy(DestroyMode.Vanish);
             if (this.currentTarget.HasThing && this.currentTarget.Thing.Map != this.caster.Map)
             {
                 return false;
             }
-            int i;
             // All six things get identical data, so any spread among them has to come from the
             // spawned things themselves.
-            for (i = 0; i < 6; i++)
+            for (int i = 0; i < 6; i++)
             {
-                Thing thing = ThingMaker.MakeThing(def2, null);
+                Thing thing = ThingMaker.MakeThing(ThingDefOf.TH_Comet, null);
                 thing.TryGetComp<CompDanmakuSource>().core = this.currentTarget.Cell;
                 thing.TryGetComp<CompDanmakuSource>().root = this.caster.Position;
                 thing.TryGetComp<CompDanmakuSource>().angle = -this.caster.Position.ToVector2().AngleTo(this.currentTarget.Cell.ToVector2());
@@ -158,95 +150,93 @@ public class Verb_SpawnDanmaku_GunMarisa : Verb_LaunchProjectile
             // the radius is scaled, then adjusted for the distance to the target.
             if (this.verbProps.ForcedMissRadius > 0.5f)
             {
-                float num = this.verbProps.ForcedMissRadius;
-                Pawn pawn;
-                if ((pawn = (equipmentSource as Pawn)) != null)
+                float missRadius = this.verbProps.ForcedMissRadius;
+                if (instigator is Pawn pawn)
                 {
-                    num *= this.verbProps.GetForceMissFactorFor(manningPawn, pawn);
+                    missRadius *= this.verbProps.GetForceMissFactorFor(launcher, pawn);
                 }
-                float num2 = VerbUtility.CalculateAdjustedForcedMiss(num, this.currentTarget.Cell - this.caster.Position);
-                if (num2 > 0.5f)
+                float adjustedMissRadius = VerbUtility.CalculateAdjustedForcedMiss(missRadius, this.currentTarget.Cell - this.caster.Position);
+                if (adjustedMissRadius > 0.5f)
                 {
-                    IntVec3 forcedMissTarget = base.GetForcedMissTarget(num2);
+                    IntVec3 forcedMissTarget = base.GetForcedMissTarget(adjustedMissRadius);
                     // When the forced-miss cell differs from the target, the shot goes there. Half
                     // the time it may hit anything, otherwise only world objects, and non-target
                     // pawns are removed when they cannot be hit now.
                     if (forcedMissTarget != this.currentTarget.Cell)
                     {
-                        ProjectileHitFlags projectileHitFlags = ProjectileHitFlags.NonTargetWorld;
+                        ProjectileHitFlags missFlags = ProjectileHitFlags.NonTargetWorld;
                         if (Rand.Chance(0.5f))
                         {
-                            projectileHitFlags = ProjectileHitFlags.All;
+                            missFlags = ProjectileHitFlags.All;
                         }
                         if (!this.canHitNonTargetPawnsNow)
                         {
-                            projectileHitFlags &= ~ProjectileHitFlags.NonTargetPawns;
+                            missFlags &= ~ProjectileHitFlags.NonTargetPawns;
                         }
-                        projectile2.Launch(equipmentSource, drawPos, forcedMissTarget, this.currentTarget, projectileHitFlags, this.preventFriendlyFire, manningPawn, null);
+                        projectile.Launch(instigator, drawPos, forcedMissTarget, this.currentTarget, missFlags, this.preventFriendlyFire, launcher, null);
                         return true;
                     }
                 }
             }
             ShotReport shotReport = ShotReport.HitReportFor(this.caster, this, this.currentTarget);
             Thing randomCoverToMissInto = shotReport.GetRandomCoverToMissInto();
-            ThingDef targetCoverDef = (randomCoverToMissInto != null) ? randomCoverToMissInto.def : null;
+            ThingDef targetCoverDef = randomCoverToMissInto?.def;
             // If the verb can go wild and the aim roll fails, the destination is moved off target.
             // The check tells ChangeDestToMissWild whether the projectile flies overhead.
             if (this.verbProps.canGoWild && !Rand.Chance(shotReport.AimOnTargetChance_IgnoringPosture))
             {
-                bool flipped;
-                if (projectile2 == null)
+                bool hasProjectileProperties;
+                if (projectile == null)
                 {
-                    flipped = false;
+                    hasProjectileProperties = false;
                 }
                 else
                 {
-                    ThingDef def2 = projectile2.def;
-                    flipped = (def2?.projectile != null);
+                    hasProjectileProperties = (projectile.def?.projectile != null);
                 }
-                bool flag2 = flipped && projectile2.def.projectile.flyOverhead;
-                shootLine.ChangeDestToMissWild(shotReport.AimOnTargetChance_StandardTarget, flag2, this.caster.Map);
-                ProjectileHitFlags projectileHitFlags2 = ProjectileHitFlags.NonTargetWorld;
+                bool flyOverhead = hasProjectileProperties && projectile.def.projectile.flyOverhead;
+                shootLine.ChangeDestToMissWild(shotReport.AimOnTargetChance_StandardTarget, flyOverhead, this.caster.Map);
+                ProjectileHitFlags wildFlags = ProjectileHitFlags.NonTargetWorld;
                 // Half the time, a wild shot may also hit non-target pawns.
                 if (Rand.Chance(0.5f) && this.canHitNonTargetPawnsNow)
                 {
-                    projectileHitFlags2 |= ProjectileHitFlags.NonTargetPawns;
+                    wildFlags |= ProjectileHitFlags.NonTargetPawns;
                 }
-                projectile2.Launch(equipmentSource, drawPos, shootLine.Dest, this.currentTarget, projectileHitFlags2, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                projectile.Launch(instigator, drawPos, shootLine.Dest, this.currentTarget, wildFlags, this.preventFriendlyFire, launcher, targetCoverDef);
                 return true;
             }
             // A target that can use cover and fails the pass-cover roll has the shot sent into a
             // random piece of cover.
             if (this.currentTarget.Thing != null && this.currentTarget.Thing.def.CanBenefitFromCover && !Rand.Chance(shotReport.PassCoverChance))
             {
-                ProjectileHitFlags projectileHitFlags3 = ProjectileHitFlags.NonTargetWorld;
+                ProjectileHitFlags coverFlags = ProjectileHitFlags.NonTargetWorld;
                 if (this.canHitNonTargetPawnsNow)
                 {
-                    projectileHitFlags3 |= ProjectileHitFlags.NonTargetPawns;
+                    coverFlags |= ProjectileHitFlags.NonTargetPawns;
                 }
-                projectile2.Launch(equipmentSource, drawPos, randomCoverToMissInto, this.currentTarget, projectileHitFlags3, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                projectile.Launch(instigator, drawPos, randomCoverToMissInto, this.currentTarget, coverFlags, this.preventFriendlyFire, launcher, targetCoverDef);
                 return true;
             }
             // Direct hit on the intended target. Non-target pawns are added when allowed, and
             // world objects are added when aiming at a cell or at a thing that fills its cell
             // fully.
-            ProjectileHitFlags projectileHitFlags4 = ProjectileHitFlags.IntendedTarget;
+            ProjectileHitFlags hitFlags = ProjectileHitFlags.IntendedTarget;
             if (this.canHitNonTargetPawnsNow)
             {
-                projectileHitFlags4 |= ProjectileHitFlags.NonTargetPawns;
+                hitFlags |= ProjectileHitFlags.NonTargetPawns;
             }
             if (this.currentTarget.Thing == null || this.currentTarget.Thing.def.Fillage == FillCategory.Full)
             {
-                projectileHitFlags4 |= ProjectileHitFlags.NonTargetWorld;
+                hitFlags |= ProjectileHitFlags.NonTargetWorld;
             }
             // Aim at the thing itself when there is one, else at the end of the shoot line.
             if (this.currentTarget.Thing != null)
             {
-                projectile2.Launch(equipmentSource, drawPos, this.currentTarget, this.currentTarget, projectileHitFlags4, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                projectile.Launch(instigator, drawPos, this.currentTarget, this.currentTarget, hitFlags, this.preventFriendlyFire, launcher, targetCoverDef);
             }
             else
             {
-                projectile2.Launch(equipmentSource, drawPos, shootLine.Dest, this.currentTarget, projectileHitFlags4, this.preventFriendlyFire, manningPawn, targetCoverDef);
+                projectile.Launch(instigator, drawPos, shootLine.Dest, this.currentTarget, hitFlags, this.preventFriendlyFire, launcher, targetCoverDef);
             }
         }
         // Mode 3's direct hit and any mode outside 1 to 3 reach this point, and both report the
