@@ -22,10 +22,10 @@ namespace GunMarisa
         #region Private Fields
 
         /// <summary>
-        /// Never assigned in the shown code, so it stays Vector3.zero; its cell (0,0,0) equals the
+        /// Never assigned, so it stays Vector3.zero; its cell (0,0,0) equals the
         /// default lastIntPosition, which the first damage check relies on.
         /// </summary>
-        private Vector3 x;
+        private Vector3 unsetPosition;
         private static Material material = MaterialPool.MatFrom("Weapons/Bullet/Bullet_MagicBlast", ShaderDatabase.Transparent, MapMaterialRenderQueues.Tornado);
         private Vector3 lastPosition;
         private IntVec3 lastIntPosition;
@@ -148,7 +148,7 @@ namespace GunMarisa
                     // The cell follows the exact position so map queries and DamageCloseThings see
                     // where the shot is now.
                     Position = intPosition;
-                    if (lastPosition != x)
+                    if (lastPosition != unsetPosition)
                     {
 
 
@@ -225,7 +225,7 @@ namespace GunMarisa
             Building building = Position.GetFirstBuilding(Map);
             // Skipped while lastIntPosition is still the default cell (0,0,0), as on the first
             // call, so no sweep runs from the map corner.
-            if (lastIntPosition != x.ToIntVec3())
+            if (lastIntPosition != unsetPosition.ToIntVec3())
             {
 
 

@@ -17,7 +17,7 @@ using Verse.Sound;
 namespace GunMarisa;
 public class DanmakuComet_b : ThingWithComps
 {
-    private Vector3 x;
+    private Vector3 unsetPosition;
     /// <summary>
     /// Float position at the start of the current tick, before the step; it is the far end of the
     /// tail line.
@@ -112,7 +112,7 @@ public class DanmakuComet_b : ThingWithComps
         // Emit a star mote on ticks 0, 5, 10 and so on.
         if (tick % 5 == 0)
         {
-            if (lastPosition != x)
+            if (lastPosition != unsetPosition)
             {
                 SpawnTrailMote();
             }
@@ -136,7 +136,7 @@ public class DanmakuComet_b : ThingWithComps
         if (intPosition.InBounds(base.Map))
         {
             base.Position = intPosition;
-            if (lastPosition != x)
+            if (lastPosition != unsetPosition)
             {
                 // Tail line covering the 0.15-cell segment travelled this tick.
                 FleckMaker.ConnectingLine(new Vector3(realPosition.x, 0f, realPosition.y), lastPosition, FleckDefOf.MRS_Tail, base.Map, .3f);
@@ -196,7 +196,7 @@ public class DanmakuComet_b : ThingWithComps
     {
         Pawn fpawn = base.Position.GetFirstPawn(base.Map);
         Building fbuilding = base.Position.GetFirstBuilding(base.Map);
-        if (lastIntPosition != x.ToIntVec3())
+        if (lastIntPosition != unsetPosition.ToIntVec3())
         {
             // When the cell has changed, walk the line of cells from the previous cell to the
             // current one so no crossed cell goes unchecked. The walk stops at the first hit.

@@ -21,7 +21,7 @@ namespace GunMarisa
     {
         #region Private Fields
 
-        private Vector3 x;
+        private Vector3 unsetPosition;
         private static Material material = MaterialPool.MatFrom("Weapons/Bullet/Bullet_MagicBlast3", ShaderDatabase.Transparent, MapMaterialRenderQueues.Tornado);
         private Vector3 lastPosition;
         private IntVec3 lastIntPosition;
@@ -143,7 +143,7 @@ namespace GunMarisa
                 else if (intPosition.InBounds(Map))
                 {
                     Position = intPosition;
-                    if (lastPosition != x)
+                    if (lastPosition != unsetPosition)
                     {
 
 
@@ -215,8 +215,8 @@ namespace GunMarisa
         void DamageCloseThings()
 		{
 			// Skipped on the first call, while lastIntPosition still equals the default cell
-			// (0,0,0) that x rounds to.
-			if (this.lastIntPosition != this.x.ToIntVec3())
+			// (0,0,0) that unsetPosition rounds to.
+			if (this.lastIntPosition != this.unsetPosition.ToIntVec3())
 			{
 				// The current cell is scanned first, so a wall here ends the shot before the cells
 				// crossed since the last tick are checked.
@@ -245,7 +245,7 @@ namespace GunMarisa
 				}
 				if (lastIntPosition != Position)
 				{
-					if (lastIntPosition != x.ToIntVec3())
+					if (lastIntPosition != unsetPosition.ToIntVec3())
 					{
 						// Sweeps each cell on the Bresenham line from the last cell to this one by
 						// the same rules, so a fast step cannot jump past a target; hitpawns keeps
